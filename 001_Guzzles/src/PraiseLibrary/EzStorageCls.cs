@@ -1,0 +1,179 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace PraiseLibrary
+{
+	[Serializable]
+	public class EzAppSettingKeyValues
+	{
+		public string varName { get; set; }
+		public string varValue { get; set; }
+	}
+
+
+	public class EzStorageCls
+	{
+		private List<EzAppSettingKeyValues> list;
+		private string filePath;
+
+
+		public EzStorageCls(string fPath)
+		{
+			filePath = fPath;
+			try
+			{
+				load();
+			}
+			catch (Exception)
+			{
+				list = new List<EzAppSettingKeyValues>();
+			}
+		}
+
+
+		public string getValue(string key)
+		{
+			if (list == null)
+				list = new List<EzAppSettingKeyValues>();
+
+			foreach (EzAppSettingKeyValues row in list)
+			{
+				if (row.varName.Equals(key))
+				{
+					return row.varValue;
+				}
+			}
+			return null;
+		}
+
+		public void removeKey(string key)
+		{
+			if (list == null)
+			{ return; }
+
+			if (list.Count < 1) { return; }
+
+			int pos = 0; bool keyFound = false;
+
+			for (pos = 0; pos < list.Count; pos++)
+			{
+				if (list[pos].varName.Equals(key))
+				{
+					keyFound = true; break;
+				}
+			}
+			if (keyFound)
+			{
+				list.RemoveAt(pos);
+				save();
+			}
+		}
+
+
+		public void setValue(string key, string value, bool saveNow = true)
+		{
+			setMyValue(key, value, true);
+		}
+
+		public void setMyValue(string Key, string value, bool saveNow = true)
+		{
+			try { 
+			if (list == null)
+				list = new List<EzAppSettingKeyValues>();
+
+			bool alreadyExtist = false;
+
+			int i = 0;
+			for (i = 0; i < list.Count; i++)
+			{
+				if (list[i].varName.Equals(Key))
+				{
+					alreadyExtist = true;
+					break;
+				}
+			}
+
+			if (!alreadyExtist)
+			{
+				EzAppSettingKeyValues ekv = new EzAppSettingKeyValues();
+				ekv.varName = Key;
+				ekv.varValue = value;
+				list.Add(ekv);
+			}
+			else
+			{
+				list[i].varValue = value;
+			}
+
+			if (saveNow)
+			{
+				save();
+			}
+			}
+			catch(Exception)
+            {
+
+            }
+		}
+
+
+		public void load()
+		{
+			if (list != null)
+			{
+				list.Clear();
+			}
+			else
+			{
+				list = new List<EzAppSettingKeyValues>();
+			}
+
+			if (!File.Exists(this.filePath))
+				return;
+
+			using (TextReader tr = new StreamReader(this.filePath))
+			{
+				string line = tr.ReadLine();
+				while (line != null)
+				{
+					int indexValueEql = line.IndexOf('=');
+					if (indexValueEql < 0)
+					{
+						line = tr.ReadLine();
+						continue;
+					}
+
+					EzAppSettingKeyValues appsettings = new EzAppSettingKeyValues();
+
+					string lineValue = line.Substring(indexValueEql + 1);
+					string lineVariabel = line.Substring(0, indexValueEql);
+
+					appsettings.varName = lineVariabel;
+					appsettings.varValue = lineValue;
+					
+					list.Add(appsettings);
+					line = tr.ReadLine();
+				}
+				tr.Close();
+			}
+
+		}
+
+
+		public void save()
+		{
+			using (TextWriter tw = new StreamWriter(filePath))
+			{
+				foreach (EzAppSettingKeyValues ekv in list)
+				{
+					tw.WriteLine(ekv.varName + "=" + ekv.varValue);
+				}
+				tw.Flush();
+				tw.Close();
+			}
+		}
+
+	}
+
+}
