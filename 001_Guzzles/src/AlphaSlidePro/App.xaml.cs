@@ -1,4 +1,4 @@
-using AlphaSlidePro.Guzzles;
+using Guzzles;
 using Plugin.LatestVersion;
 using Plugin.SimpleAudioPlayer;
 using System.IO;
@@ -52,7 +52,7 @@ namespace AlphaSlidePro
 
             }
 
-            NavigationPage p =   new NavigationPage(new AlphaSlidePro.Guzzles.HomePage());
+            NavigationPage p =   new NavigationPage(new HomePage());
             p.Title = AppName;
             // Both branches must add "primaryColor", or this lookup throws KeyNotFoundException.
             p.BarBackgroundColor= (Color)Application.Current.Resources["primaryColor"];

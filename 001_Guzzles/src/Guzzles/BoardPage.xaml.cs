@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.Reflection;
 
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Linq;
@@ -364,10 +365,10 @@ namespace Guzzles
         {
             var assembly = typeof(App).GetTypeInfo().Assembly;
 
-            // Embedded resource names join namespace, folder and file with dots, so "ready.mp3"
-            // becomes "Guzzles.sounds.ready.mp3"; GetManifestResourceStream returns null when no
-            // resource has that name.
-            var stream = assembly.GetManifestResourceStream("Guzzles" + "." + folderName + "." + filename);
+            // Embedded resource names join the root namespace, folder and file with dots, so
+            // "ready.mp3" becomes "AlphaSlidePro.sounds.ready.mp3"; GetManifestResourceStream
+            // returns null when no resource has that name.
+            var stream = assembly.GetManifestResourceStream("AlphaSlidePro" + "." + folderName + "." + filename);
 
             return stream;
         }
