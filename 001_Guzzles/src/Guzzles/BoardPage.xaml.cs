@@ -213,7 +213,7 @@ namespace Guzzles
 
             stackLayout = new StackLayout()
             {
-                Children = { tlStack, absoluteLayout }
+                Children = { tlStack, absoluteLayout, randomizeButton, TestButton }
             };
             // CreateWordList sets strLevel and NUM, which PostPoint and InitializeBoard then need,
             // and PostPoint must run before the board is built so the saved gameIndex picks the
