@@ -280,8 +280,6 @@ namespace Guzzles {
 
 			MessagingCenter.Send<HomePage>(this, "PreventLandscape");
 
-			await CheckForPreviousPurchases();
-
 			if (player != null)
 			{
 				try
@@ -332,6 +330,10 @@ namespace Guzzles {
 			{
 				UtilityClasses.Log("OnAppearing() error retrieving data " + er.ToString());
 			}
+
+			// Runs after the load above: a reset saves this page's list, which must hold what the
+			// board pages saved since.
+			await CheckForPreviousPurchases();
 
 			try
 			{
