@@ -98,7 +98,7 @@ namespace AlphaSlidePro.Droid
         void Switch(Page from, Page to)
         {
             ((IPageController)from)?.SendDisappearing();
-            PlatformEnabled.SetValue(to, true);
+            PlatformEnabled.SetValue(navigation.CurrentPage, true);
             to.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
             ((IPageController)to).SendAppearing();
             Refresh();
