@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -10,6 +11,7 @@ using AlphaSlidePro.Droid;
 using Guzzles;
 using Plugin.InAppBilling;
 using Plugin.LatestVersion;
+using Plugin.SimpleAudioPlayer;
 using Xamarin.Forms;
 using Xunit;
 
@@ -76,6 +78,7 @@ namespace AlphaSlidePro.Tests
 
             Answer("Solve this: ELEPHANT");
             Assert.NotEqual("ELEPHANT ", Board());
+            Assert.True(Playing("SoundEffectplayer") && Playing("SoundEffectplayer2"));
             Until(() => Shows("0:00:02"));
         }
 
@@ -153,7 +156,10 @@ namespace AlphaSlidePro.Tests
         [Fact]
         public void Music_TogglesAndIsRememberedAtTheNextStart()
         {
-            Start("Music ON");
+            Start();
+            Until(() => Playing("player"));
+            screen.Do("Music ON");
+            Assert.False(Playing("player"));
             Until(() => Shows("Music OFF") && File.ReadAllText(App.settingFile).Contains("MusicSetting=False"));
 
             Start();
@@ -240,6 +246,14 @@ namespace AlphaSlidePro.Tests
         }
 
         bool Shows(string text) => screen.Render().Contains(text);
+
+        // Whether the current page's player of that name plays: only a loaded sound does.
+        static bool Playing(string player)
+        {
+            Page page = ((NavigationPage)Application.Current.MainPage).CurrentPage;
+            var field = page.GetType().GetField(player, BindingFlags.NonPublic | BindingFlags.Instance);
+            return ((ISimpleAudioPlayer)field.GetValue(page)).IsPlaying;
+        }
 
         int Printed(string text) => Regex.Matches(output.ToString(), Regex.Escape(text)).Count;
 
