@@ -160,7 +160,7 @@ namespace AlphaSlidePro.Tests
             Until(() => Playing("player"));
             screen.Do("Music ON");
             Assert.False(Playing("player"));
-            Until(() => Shows("Music OFF") && File.ReadAllText(App.settingFile).Contains("MusicSetting=False"));
+            Until(() => Shows("Music OFF") && Saved("MusicSetting=False"));
 
             Start();
             Until(() => Shows("Toolbar: AlphaSlide | Share | Music OFF"));
@@ -195,7 +195,7 @@ namespace AlphaSlidePro.Tests
         public void RemoveAds_Unpaid_CancelsAndTheBannerStays()
         {
             Start();
-            Until(() => File.Exists(App.settingFile) && File.ReadAllText(App.settingFile).Contains("isLicensed=false"));
+            Until(() => Saved("isLicensed=false"));
             screen.Do("Remove Ads");
 
             Answer("Purchase Canceled");
@@ -208,11 +208,11 @@ namespace AlphaSlidePro.Tests
         {
             CrossInAppBilling.Current = new PaidBilling();
             Start();
-            Until(() => File.Exists(App.settingFile) && File.ReadAllText(App.settingFile).Contains("isLicensed=false"));
+            Until(() => Saved("isLicensed=false"));
             screen.Do("Remove Ads");
 
             Answer("");
-            Until(() => !Shows("[ Remove Ads ]") && File.ReadAllText(App.settingFile).Contains("isLicensed=true"));
+            Until(() => !Shows("[ Remove Ads ]") && Saved("isLicensed=true"));
             Start();
             Until(() => Shows("[ Start Basic Level 3x3 ]"));
             Thread.Sleep(300);
@@ -247,10 +247,14 @@ namespace AlphaSlidePro.Tests
 
         bool Shows(string text) => screen.Render().Contains(text);
 
+        static bool Saved(string setting) => File.Exists(App.settingFile) && File.ReadAllLines(App.settingFile).Contains(setting);
+
+        static Page Current => ((NavigationPage)Application.Current.MainPage).CurrentPage;
+
         // Whether the current page's player of that name plays: only a loaded sound does.
         static bool Playing(string player)
         {
-            Page page = ((NavigationPage)Application.Current.MainPage).CurrentPage;
+            Page page = Current;
             var field = page.GetType().GetField(player, BindingFlags.NonPublic | BindingFlags.Instance);
             return ((ISimpleAudioPlayer)field.GetValue(page)).IsPlaying;
         }
@@ -263,14 +267,8 @@ namespace AlphaSlidePro.Tests
             screen.Do(answer);
         }
 
-        static List<XuzzleSquare> Tiles
-        {
-            get
-            {
-                var page = (ContentPage)((NavigationPage)Application.Current.MainPage).CurrentPage;
-                return ((StackLayout)page.Content).Children.OfType<AbsoluteLayout>().Single().Children.Cast<XuzzleSquare>().ToList();
-            }
-        }
+        static List<XuzzleSquare> Tiles =>
+            ((StackLayout)((ContentPage)Current).Content).Children.OfType<AbsoluteLayout>().Single().Children.Cast<XuzzleSquare>().ToList();
 
         // The board's letters in reading order, a space for the empty cell.
         static string Board()
