@@ -5,7 +5,7 @@ using System.IO;
 
 namespace Plugin.SimpleAudioPlayer
 {
-    public interface ISimpleAudioPlayer
+    public interface ISimpleAudioPlayer : IDisposable
     {
         event EventHandler PlaybackEnded;
         bool IsPlaying { get; }
@@ -49,5 +49,11 @@ namespace Plugin.SimpleAudioPlayer
 
         public void Pause() => IsPlaying = false;
         public void Stop() => IsPlaying = false;
+
+        public void Dispose()
+        {
+            Stop();
+            sound = null;
+        }
     }
 }

@@ -74,12 +74,14 @@ namespace AlphaSlidePro.Tests
         [Fact]
         public void Play_ShufflesAsksTheWordAndRunsTheTimer()
         {
-            Start("Start Basic Level 3x3", "Play");
+            Start("Start Basic Level 3x3", "Play", "Play");
 
             Answer("Solve this: ELEPHANT");
             Assert.NotEqual("ELEPHANT ", Board());
             Assert.True(Playing("SoundEffectplayer") && Playing("SoundEffectplayer2"));
             Until(() => Shows("0:00:02"));
+            // The second press came during the shuffle, so it shuffled and asked nothing more.
+            Assert.Null(screen.Alert);
         }
 
         [Fact]
@@ -122,6 +124,9 @@ namespace AlphaSlidePro.Tests
 
             Answer("Level Completed");
             Assert.Equal(new[] { "3x3-points=6", "3x3-gameIndex=3" }, File.ReadAllLines(App.settingFile));
+
+            Start("Start Basic Level 3x3");
+            Assert.Equal("ELEPHANT ", Board());
         }
 
         [Fact]

@@ -58,8 +58,8 @@ namespace Guzzles
         /// </summary>
         double squareSize;
         /// <summary>
-        /// Set while a shuffle, slide or win animation runs, so OnSquareTapped ignores taps until
-        /// it clears.
+        /// Set while a shuffle, slide or win runs, so taps and Play presses are ignored until it
+        /// clears.
         /// </summary>
         bool isBusy;
         /// <summary>
@@ -222,6 +222,9 @@ namespace Guzzles
             PostPoint();
             if (WordList != null && WordList.Count > 0)
             {
+                // A completed level saves an index past its last word, so it starts over.
+                if (gameIndex >= WordList.Count)
+                    gameIndex = 0;
                 gameItem = WordList[gameIndex];
                 InitializeBoard(gameItem.word, "CONGRATULATIONS_YOU_WON__");
             }
@@ -390,8 +393,8 @@ namespace Guzzles
                     points = Convert.ToInt32(aString);
                 }
 
-                // The saved word position is used as is; SetXuzzlePage indexes WordList with it
-                // right after this call.
+                // SetXuzzlePage indexes WordList with the saved word position right after this
+                // call, from the first word again once the level is completed.
                 aString = storage.getValue(strLevel + "-" + "gameIndex");
                 if (aString != null)
                 {
@@ -639,6 +642,7 @@ namespace Guzzles
                 // Only a full pass leaves i at NUM * NUM - 1, which is 8 on a 3x3 board.
                 if (i == NUM * NUM - 1)
                 {
+                    player?.Dispose();
                     player = PlaySoundThread("ApplauseModerate2.mp3",true,false,.65);
                     isWinner = true;
                     // Clearing isPlaying stops the running timer at its next tick and makes later
@@ -663,6 +667,8 @@ namespace Guzzles
                     if (WordList != null && gameIndex < WordList.Count)
                     {
                         gameItem = WordList[gameIndex];
+                        // DoWinAnimation cleared isBusy; taps and Play wait for the next shuffle.
+                        isBusy = true;
                         await Task.Delay(400);
                         // Builds the next word's tiles, and ResetSquaresInLayout places them at
                         // once with the current tile size, since no size change follows.
@@ -764,6 +770,9 @@ namespace Guzzles
 
         async void OnRandomizeButtonClicked(object sender, EventArgs args)
         {
+            // A press during a shuffle or win is dropped; internal calls check isBusy themselves.
+            if (isBusy && sender != null)
+                return;
             // Only a Button sender is disabled while shuffling; toolbar items and internal calls
             // pass something else.
             if (sender != null && sender is Button)
@@ -777,8 +786,9 @@ namespace Guzzles
             {
                 LblMsg.Text = "Solve This: " + gameItem.word;
             }
-            // Blocks taps while the shuffle moves the tiles.
+            // Blocks taps while the shuffle moves the tiles, and stops the last game's timer.
             isBusy = true;
+            isPlaying = false;
             if (player != null && player.IsPlaying == true)
             {
                 // Stops leftover applause from the last win before the next round.
