@@ -29,10 +29,11 @@ namespace AlphaSlidePro.Tests
             new WXStorageCls(file).saveList(new List<GameItem>
             {
                 new GameItem { word = "ELEPHANT", hintOrQuestion = "Big", soundLink = "elephant.mp3" },
-                new GameItem { word = "KEYBOARD" }
+                new GameItem { word = "KEYBOARD", Category = "things" }
             });
 
-            Assert.Equal(new[] { "version=1", "{", "ELEPHANT=Big", "soundlink=elephant.mp3", "}", "{", "KEYBOARD=", "}" },
+            Assert.Equal(new[] { "version=1", "{", "ELEPHANT=Big", "soundlink=elephant.mp3", "category=default", "}",
+                "{", "KEYBOARD=", "category=things", "}" },
                 File.ReadAllLines(file).Where(line => !line.StartsWith("#")));
         }
 
@@ -52,6 +53,21 @@ namespace AlphaSlidePro.Tests
             Assert.Equal("4", reread.getValue("3x3-points"));
             Assert.Null(reread.getValue("MusicSetting"));
             Assert.Equal(new[] { "url=a=b", "3x3-points=4" }, File.ReadAllLines(file));
+        }
+
+        [Fact]
+        public void EzStorageCls_DefersASaveWhenAsked_AndKeepsAFileItCouldNotRead()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllLines(file, new[] { "3x3-points=4" });
+            var storage = new EzStorageCls(file);
+            storage.setValue("3x3-gameIndex", "1", false);
+            Assert.Equal(new[] { "3x3-points=4" }, File.ReadAllLines(file));
+
+            using (File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                storage = new EzStorageCls(file);
+            storage.setValue("MusicSetting", "False");
+            Assert.Equal(new[] { "3x3-points=4" }, File.ReadAllLines(file));
         }
     }
 }

@@ -107,7 +107,7 @@ namespace Guzzles
                                             item.hintOrQuestion = item.hintOrQuestion.Substring(0, colonIndex);
                                             if (item.hintOrQuestion.Contains("\\#"))
                                             {
-                                                item.hintOrQuestion = item.hintOrQuestion.Replace("\\#", "\\n");
+                                                item.hintOrQuestion = item.hintOrQuestion.Replace("\\#", "\n");
                                             }
                                         }
                                     }
@@ -183,6 +183,8 @@ namespace Guzzles
                     twr.WriteLine(item.word + "=" + ((item.hintOrQuestion != null) ? item.hintOrQuestion : " "));
                     if ((item.soundLink != null) && (item.soundLink.Length > 1))
                         twr.WriteLine("soundlink=" + item.soundLink); // write name sound for the item
+                    if (item.Category != null)
+                        twr.WriteLine("category=" + item.Category);
                     twr.WriteLine("}");
                 }
 

@@ -16,6 +16,7 @@ namespace PraiseLibrary
 	{
 		private List<EzAppSettingKeyValues> list;
 		private string filePath;
+		private bool loadFailed;
 
 
 		public EzStorageCls(string fPath)
@@ -28,6 +29,7 @@ namespace PraiseLibrary
 			catch (Exception)
 			{
 				list = new List<EzAppSettingKeyValues>();
+				loadFailed = true;
 			}
 		}
 
@@ -73,7 +75,7 @@ namespace PraiseLibrary
 
 		public void setValue(string key, string value, bool saveNow = true)
 		{
-			setMyValue(key, value, true);
+			setMyValue(key, value, saveNow);
 		}
 
 		public void setMyValue(string Key, string value, bool saveNow = true)
@@ -163,6 +165,9 @@ namespace PraiseLibrary
 
 		public void save()
 		{
+			// Writing the empty list of a failed load would wipe the settings still in the file.
+			if (loadFailed)
+				throw new IOException("Settings were not loaded from " + filePath + ", so they are not overwritten.");
 			using (TextWriter tw = new StreamWriter(filePath))
 			{
 				foreach (EzAppSettingKeyValues ekv in list)
