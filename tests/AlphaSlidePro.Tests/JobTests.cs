@@ -80,7 +80,7 @@ namespace AlphaSlidePro.Tests
             Assert.NotEqual("ELEPHANT ", Board());
             Assert.True(Playing("SoundEffectplayer") && Playing("SoundEffectplayer2"));
             Until(() => Shows("0:00:02"));
-            // The second press came during the shuffle, so it shuffled and asked nothing more.
+            // The second press came during the shuffle, so it was dropped and asked nothing.
             Assert.Null(screen.Alert);
         }
 
