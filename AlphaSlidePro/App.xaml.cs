@@ -61,7 +61,7 @@ namespace AlphaSlidePro
 
         }
 
-        public static string AdmobAdUinit
+        public static string AdmobAdUnit
         {
             get
             {

@@ -67,7 +67,7 @@ namespace Guzzles {
 			{
 				if (!AlphaSlidePro.App.isAmazonApp)
 				{
-					await TestOpenInAppStore();
+					await OpenInAppStore();
 				}
 			};
 
@@ -148,7 +148,7 @@ namespace Guzzles {
 			await MakePurchaseSubscription(AlphaSlidePro.App.SkuYearlyAds);
 		}
 
-		private async Task TestOpenInAppStore()
+		private async Task OpenInAppStore()
 		{
 			await Plugin.LatestVersion.CrossLatestVersion.Current.OpenAppInStore();
 		}
@@ -210,7 +210,7 @@ namespace Guzzles {
 
 					adMobView = new AdMobView()
 					{
-						AdUnitId = AlphaSlidePro.App.AdmobAdUinit,
+						AdUnitId = AlphaSlidePro.App.AdmobAdUnit,
 						HorizontalOptions = LayoutOptions.Center,
 						VerticalOptions = LayoutOptions.EndAndExpand,
 					};

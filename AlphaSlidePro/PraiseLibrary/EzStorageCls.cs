@@ -84,19 +84,19 @@ namespace PraiseLibrary
 			if (list == null)
 				list = new List<EzAppSettingKeyValues>();
 
-			bool alreadyExtist = false;
+			bool alreadyExists = false;
 
 			int i = 0;
 			for (i = 0; i < list.Count; i++)
 			{
 				if (list[i].varName.Equals(Key))
 				{
-					alreadyExtist = true;
+					alreadyExists = true;
 					break;
 				}
 			}
 
-			if (!alreadyExtist)
+			if (!alreadyExists)
 			{
 				EzAppSettingKeyValues ekv = new EzAppSettingKeyValues();
 				ekv.varName = Key;
@@ -149,9 +149,9 @@ namespace PraiseLibrary
 					EzAppSettingKeyValues appsettings = new EzAppSettingKeyValues();
 
 					string lineValue = line.Substring(indexValueEql + 1);
-					string lineVariabel = line.Substring(0, indexValueEql);
+					string lineVariable = line.Substring(0, indexValueEql);
 
-					appsettings.varName = lineVariabel;
+					appsettings.varName = lineVariable;
 					appsettings.varValue = lineValue;
 					
 					list.Add(appsettings);
