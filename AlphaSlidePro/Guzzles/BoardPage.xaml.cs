@@ -69,7 +69,6 @@ namespace Guzzles
         bool isPlaying;
         Label LblMsg;
         Label LblPoint;
-        int level = 1;
         int points = 0;
         Label LblLevel;
         /// <summary>
@@ -101,7 +100,6 @@ namespace Guzzles
         /// </summary>
         ISimpleAudioPlayer SoundEffectplayer;
         ISimpleAudioPlayer SoundEffectplayer2;
-        ISimpleAudioPlayer TestPlayer;
         
         /// <summary>
         /// Position in WordList of the current word; it is restored from storage and advanced on
@@ -306,7 +304,6 @@ namespace Guzzles
             if (Device.RuntimePlatform!=Device.iOS)
             {
                 this.ToolbarItems.Add(voiceTlBar);
-                ToolbarItem resetTlBar = new ToolbarItem() { IconImageSource = "ic_guzzles.png" };
             }
         }
 
@@ -371,9 +368,7 @@ namespace Guzzles
             // Embedded resource names join the root namespace, folder and file with dots, so
             // "ready.mp3" becomes "AlphaSlidePro.sounds.ready.mp3"; GetManifestResourceStream
             // returns null when no resource has that name.
-            var stream = assembly.GetManifestResourceStream("AlphaSlidePro" + "." + folderName + "." + filename);
-
-            return stream;
+            return assembly.GetManifestResourceStream("AlphaSlidePro." + folderName + "." + filename);
         }
 
         //Post saved Points if any
@@ -384,7 +379,7 @@ namespace Guzzles
             {
                 // Keys are built as "<level>-points", for example "4x4-points", and each board
                 // size keeps its own values.
-                var aString = storage.getValue(strLevel + "-" + "points");
+                var aString = storage.getValue(strLevel + "-points");
                 if (aString != null)
                 {
                     LblPoint.Text = "PTs: " + aString;
@@ -395,7 +390,7 @@ namespace Guzzles
 
                 // SetXuzzlePage indexes WordList with the saved word position right after this
                 // call, from the first word again once the level is completed.
-                aString = storage.getValue(strLevel + "-" + "gameIndex");
+                aString = storage.getValue(strLevel + "-gameIndex");
                 if (aString != null)
                 {
                     gameIndex = Convert.ToInt32(aString);
@@ -439,14 +434,13 @@ namespace Guzzles
             squares = new XuzzleSquare[NUM, NUM];
             emptyRow = NUM - 1;
             emptyCol = NUM - 1;
-            Dictionary<String, List<GameItem>> loadedTalbe = null;
             WXStorageCls wxStorage = new WXStorageCls(filePath);
-            loadedTalbe = wxStorage.getCatList();
-            if (loadedTalbe != null && loadedTalbe.Count > 0)
+            Dictionary<String, List<GameItem>> loadedTable = wxStorage.getCatList();
+            if (loadedTable != null && loadedTable.Count > 0)
             {
                 // The indexer throws KeyNotFoundException if the table has no "default" category.
-                WordList = loadedTalbe["default"];
-                UtilityClasses.Log("InitializeWordTable()  WordList Count: " + WordList.Count);
+                WordList = loadedTable["default"];
+                UtilityClasses.Log("CreateWordList()  WordList Count: " + WordList.Count);
             }
             else
             {
@@ -540,12 +534,12 @@ namespace Guzzles
                     labelCount++;
                 }
         }
-        private async Task CheckOrientationAndDplayMsg(double w, double h)
+        private async Task CheckOrientationAndDisplayMsg(double w, double h)
         {
-            UtilityClasses.Log("CheckOrientationAndDplayMsg Width: " + w + " Height: " + h);
+            UtilityClasses.Log("CheckOrientationAndDisplayMsg Width: " + w + " Height: " + h);
             // UWP gets no prompt; elsewhere it waits one second and asks for portrait if the
             // layout is wider than tall.
-            if (Device.RuntimePlatform == "UWP") return;
+            if (Device.RuntimePlatform == Device.UWP) return;
             await Task.Delay(1000);
             if (w > h)
             {
@@ -563,7 +557,7 @@ namespace Guzzles
             // Skips the calls made before the layout has a real size.
             if (width <= 0 || height <= 0)
                 return;
-            int diff = Device.RuntimePlatform == "UWP" ? 30 : 5;
+            int diff = Device.RuntimePlatform == Device.UWP ? 30 : 5;
             // Example with width 360, height 640, NUM 4 and diff 5: 360 / 4 - 5 gives 85, so the
             // board is 340 wide and 345 tall.
             squareSize = Math.Min(width, height) / NUM - diff;
@@ -580,7 +574,7 @@ namespace Guzzles
                                   square.Row * squareSize,
                                   squareSize, squareSize));
             }
-            await CheckOrientationAndDplayMsg(width, height);
+            await CheckOrientationAndDisplayMsg(width, height);
         }
         async void OnSquareTapped(object parameter)
         {
@@ -608,8 +602,7 @@ namespace Guzzles
             {
                 UtilityClasses.Log("Error calling ShiftIntoEmpty() " + ex.ToString());
             }
-            if (SoundEffectplayer != null)
-                SoundEffectplayer?.Play();
+            SoundEffectplayer?.Play();
             await CheckForWin();
             isBusy = false;
             return;
@@ -621,9 +614,9 @@ namespace Guzzles
         /// </summary>
         async Task<bool> CheckForWin(bool CheckRegardless = false)
         {
-            //Chek for Win and display points & next game
+            //Check for Win and display points & next game
             bool isWinner = false;
-            if ((isPlaying == true) | CheckRegardless == true)
+            if (isPlaying || CheckRegardless)
             {
                 int i = 0;
                 // For 3x3, i = 5 maps to row 5 / 3 = 1 and col 5 % 3 = 2; the loop stops at the
@@ -657,8 +650,8 @@ namespace Guzzles
                     gameIndex++;
                     // Points and the advanced gameIndex are saved together, so a reopened level
                     // resumes at the next word with its score.
-                    storage.setMyValue(strLevel + "-" + "points", points.ToString(), false);
-                    storage.setMyValue(strLevel + "-" + "gameIndex", gameIndex.ToString(), true);
+                    storage.setMyValue(strLevel + "-points", points.ToString(), false);
+                    storage.setMyValue(strLevel + "-gameIndex", gameIndex.ToString(), true);
                     if (player != null)
                     {
                         player.Play();
@@ -828,7 +821,7 @@ namespace Guzzles
         /// rounds by default, so the result can always be solved; a random pick matching the empty
         /// cell's own row or column moves nothing.
         /// </summary>
-        async Task SimulateShuffle(Random rand, int loop = 6 * 4 + 3, int delay = 25)
+        async Task SimulateShuffle(Random rand, int loop = 27, int delay = 25)
         {
             await Task.Delay(delay);
             for (int i = 0; i < loop; i++)
@@ -862,7 +855,7 @@ namespace Guzzles
                 {
                     if (square != null)
                     {
-                        await square.AnimateWinAsync(i == 1 ? true : false);
+                        await square.AnimateWinAsync(i == 1);
                     }
                 }
                 if (i == 0)
@@ -898,7 +891,7 @@ namespace Guzzles
                 wasPlaying = false;
             }
             // On Android each appearance loads an ad, and a failing ad service is only logged.
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 try
                 {
@@ -919,7 +912,7 @@ namespace Guzzles
             {
                 return;
             }
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 try
                 {

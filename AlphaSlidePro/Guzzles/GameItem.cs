@@ -41,7 +41,7 @@ namespace Guzzles
             {
                 return word;
             }
-            return string.Format("[GameItem]");
+            return "[GameItem]";
         }
     }
 

@@ -36,11 +36,8 @@ namespace Guzzles
 
 		Stream GetStreamFromFile(string filename, string folderName = "sounds")
 		{
-			string join = "AlphaSlidePro." + folderName + "." + filename;
 			var assembly = typeof(App).GetTypeInfo().Assembly;
-			var stream = assembly.GetManifestResourceStream(join);
-
-			return stream;
+			return assembly.GetManifestResourceStream("AlphaSlidePro." + folderName + "." + filename);
 		}
 
         void processList()
