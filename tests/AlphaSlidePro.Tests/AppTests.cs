@@ -20,7 +20,7 @@ using Xunit;
 namespace AlphaSlidePro.Tests
 {
     // Each test starts the Android head as its MainActivity does and presses what a user would.
-    public class JobTests : IDisposable
+    public class AppTests : IDisposable
     {
         static readonly IInAppBilling Unpaid = CrossInAppBilling.Current;
         readonly StringWriter output = new StringWriter();
@@ -31,7 +31,7 @@ namespace AlphaSlidePro.Tests
         internal static void UseOwnDataFolder() =>
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory("alphaslide").FullName);
 
-        public JobTests()
+        public AppTests()
         {
             File.Delete(App.settingFile);
             App.isLicensed = false;
